@@ -1,0 +1,16 @@
+namespace FENVOTRO.Module.Controllers {
+    partial class ListViewController {
+        private System.ComponentModel.IContainer components;
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && components != null) {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent() {
+            components = new System.ComponentModel.Container();
+        }
+    }
+}
