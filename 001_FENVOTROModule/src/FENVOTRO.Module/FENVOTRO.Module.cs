@@ -16,7 +16,6 @@ using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp;
 using Microsoft.Extensions.Configuration;
-using DevExpress.ExpressApp.ViewVariantsModule;
 using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Actions;

@@ -3,7 +3,6 @@ using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.Persistent.Base;
-using DevExpress.ExpressApp.ViewVariantsModule;
 using FENVOTRO.Module.BusinessObjects;
 
 namespace FENVOTRO.Module.Controllers

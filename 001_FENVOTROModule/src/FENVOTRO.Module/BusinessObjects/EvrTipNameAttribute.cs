@@ -2,7 +2,6 @@ using DevExpress.ExpressApp.DC;
 using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
 using System;
-using DevExpress.Persistent.BaseImpl.Xpo;
 
 namespace FENVOTRO.Module.BusinessObjects
 {

@@ -3,7 +3,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
 using System;
 using System.ComponentModel;
-using DevExpress.Persistent.BaseImpl.Xpo;
 using DevExpress.Data.Filtering;
 
 namespace FENVOTRO.Module.BusinessObjects

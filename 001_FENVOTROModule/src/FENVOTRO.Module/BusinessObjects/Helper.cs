@@ -262,7 +262,7 @@ namespace FENVOTRO.Module.BusinessObjects
             return CaptionHelper.GetLocalizedText(@"CustomLocalizer", name);
 
         }
-        public static string GetLocalized(string name, string[] parameter)
+        public static string GetLocalized(string name, params string[] parameter)
         {
 
             return CaptionHelper.GetLocalizedText(@"CustomLocalizer", name, parameter);

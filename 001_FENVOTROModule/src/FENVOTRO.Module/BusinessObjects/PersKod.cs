@@ -4,7 +4,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
 using System;
 using System.ComponentModel;
-using DevExpress.Persistent.BaseImpl.Xpo;
 
 namespace FENVOTRO.Module.BusinessObjects
 {

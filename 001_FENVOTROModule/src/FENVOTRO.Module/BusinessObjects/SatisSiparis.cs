@@ -2,7 +2,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.DC;
 using DevExpress.Persistent.Base;
-using DevExpress.Persistent.BaseImpl.Xpo;
 using DevExpress.Xpo;
 
 namespace FENVOTRO.Module.BusinessObjects

@@ -4,7 +4,6 @@ using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.Persistent.Base;
-using DevExpress.Persistent.BaseImpl.Xpo;
 using DevExpress.Xpo;
 
 namespace FENVOTRO.Module.BusinessObjects

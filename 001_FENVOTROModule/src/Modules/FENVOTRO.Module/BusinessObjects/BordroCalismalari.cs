@@ -10,10 +10,8 @@ using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.ConditionalAppearance;
 using DevExpress.ExpressApp.DC;
-using DevExpress.XtraPrinting;
 using System.Linq.Expressions;
 using FENVOTRO.Module.BusinessObjects;
-using DevExpress.Utils.MVVM;
 using DevExpress.Xpo.DB;
 
 namespace FENVOTRO.Module.BusinessObjects
