@@ -67,18 +67,20 @@ namespace DevExpress.Xpo.DB
         public static readonly Dictionary<string, (string table, bool onUpdate, Action<SqliteDataLayer, List<object>> body)> Triggers = new(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, Type> typesByName = new();
 
+        static SqliteDataLayer() => SqlServerProcedures.Register();
+
         public SqliteDataLayer(string connectionString)
         {
             Connection = new SqliteConnection(connectionString);
             Connection.Open();
             bool isNew = Convert.ToInt64(Scalar("SELECT COUNT(*) FROM sqlite_master WHERE type='table'")) == 0;
-            Run("CREATE TABLE IF NOT EXISTS sysobjects (name TEXT PRIMARY KEY, kind TEXT)");
-            Run("CREATE TABLE IF NOT EXISTS XPObjectType (OID INTEGER PRIMARY KEY AUTOINCREMENT, TypeName TEXT UNIQUE, AssemblyName TEXT)");
             if (isNew)
             {
                 using Stream seed = typeof(SqliteDataLayer).Assembly.GetManifestResourceStream("seed.sql");
-                if (seed != null) Run(new StreamReader(seed).ReadToEnd());
+                Run(new StreamReader(seed).ReadToEnd());
             }
+            Run("CREATE TABLE IF NOT EXISTS sysobjects (name TEXT PRIMARY KEY, kind TEXT)");
+            Run("CREATE TABLE IF NOT EXISTS XPObjectType (OID INTEGER PRIMARY KEY AUTOINCREMENT, TypeName TEXT UNIQUE, AssemblyName TEXT)");
         }
 
         public SqliteConnection Connection { get; }

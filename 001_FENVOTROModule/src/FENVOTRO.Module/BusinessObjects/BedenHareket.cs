@@ -73,6 +73,7 @@ namespace FENVOTRO.Module.BusinessObjects
                 if (SetPropertyValue(nameof(BdnMiktar), ref _BdnMiktar, value) && !IsLoading && !IsSaving && !IsDeleted && BdnIdent != null)
                 {
                     BdnIdent.UpdateTotal(true);
+                    BdnIdent.UpdateYrlNetTut();
                 }
             }
         }

@@ -113,13 +113,13 @@ namespace FENVOTRO.Module.BusinessObjects
                     Uri Url;
                     if (newTarih == DateTime.Today)
                     {
-                        Url = new Uri("http://www.tcmb.gov.tr/kurlar/today.xml");
+                        Url = new Uri($"{Configuration["TcmbKurlar"]}/today.xml");
                     }
                     else
                     {
                         string tstr = newTarih.ToString("yyyyMM");
                         string dstr = newTarih.ToString("ddMMyyyy");                      
-                        Url = new Uri($"https://www.tcmb.gov.tr/kurlar/{tstr}/{dstr}.xml");
+                        Url = new Uri($"{Configuration["TcmbKurlar"]}/{tstr}/{dstr}.xml");
                     }
                     if (IsFileExists(Url, 10000))
                     {

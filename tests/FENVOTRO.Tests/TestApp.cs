@@ -1,0 +1,41 @@
+using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Blazor;
+using FENVOTRO.Example;
+using FENVOTRO.Module.BusinessObjects;
+using Microsoft.Extensions.Configuration;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FENVOTRO.Tests
+{
+    /// <summary>The application as the start builds it, on a new in-memory database (so with the older ERP's seed).</summary>
+    static class TestApp
+    {
+        public static BlazorApplication Start(string userName = "Admin", string password = "")
+        {
+            IConfiguration configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json")
+                .AddInMemoryCollection(new Dictionary<string, string> { ["ConnectionStrings:ConnectionString"] = $"Data Source=file:{Guid.NewGuid():N}?mode=memory&cache=shared" })
+                .Build();
+            BlazorApplication application = Program.CreateApplication(configuration);
+            application.Logon(userName, password);
+            application.ShowMainWindow();
+            return application;
+        }
+
+        /// <summary>The logged-on user's parameters: customer M001, depot D01, staff P01, currency TL, VAT applied, price code 2.</summary>
+        public static void AddUserPar(XafApplication application)
+        {
+            IObjectSpace os = application.CreateObjectSpace();
+            AppUserPar par = os.CreateObject<AppUserPar>();
+            par.UserId = (Guid)SecuritySystem.CurrentUserId;
+            par.EvrCari = os.GetObjectByKey<Cariler>(101);
+            par.CariIdent = os.GetObjectByKey<Cariler>(201);
+            par.PerIdent = os.GetObjectByKey<PersKod>(1);
+            par.DvzIdent = os.GetObjectByKey<Dovizler>(1);
+            par.FytKodId = os.FindObject<FiyatKodList>(DevExpress.Data.Filtering.CriteriaOperator.Parse("FytNo = 2"));
+            par.KdvUygula = true;
+            os.CommitChanges();
+        }
+    }
+}
