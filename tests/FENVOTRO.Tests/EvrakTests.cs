@@ -1,4 +1,7 @@
 using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.SystemModule;
+using DevExpress.Persistent.Validation;
+using DevExpress.Xpo.DB;
 using FENVOTRO.Module.BusinessObjects;
 using Xunit;
 
@@ -57,6 +60,78 @@ namespace FENVOTRO.Tests
             StokHareket okunanSatir = Assert.Single(okunan.StokHareketler);
             Assert.Equal(6, okunanSatir.SthMiktar);
             Assert.Equal(4, okunanSatir.BedenDetList.Count);
+        }
+    
+
+        static (XafApplication, DetailView, SatisSiparis) SiparisGorunumu()
+        {
+            XafApplication application = TestApp.Start();
+            TestApp.AddUserPar(application);
+            IObjectSpace os = application.CreateObjectSpace();
+            SatisSiparis evrak = os.CreateObject<SatisSiparis>();
+            evrak.EvrTarih = new DateTime(2026, 12, 1);
+            DetailView view = application.CreateDetailView(os, evrak);
+            application.MainWindow.SetView(view);
+            return (application, view, evrak);
+        }
+
+        static StokHareket Satir(IObjectSpace os, Evrak evrak, string barkod)
+        {
+            StokHareket satir = os.CreateObject<StokHareket>();
+            satir.SthEvrIdent = evrak;
+            satir.Barkod = barkod;
+            return satir;
+        }
+
+        [Fact]
+        public void KaydetKdvEkBilgiToplamIsimDetayiYazarVeAyniSatirlariBirlestirir()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            Satir(view.ObjectSpace, evrak, "869000100102");
+            Satir(view.ObjectSpace, evrak, "869000100102");
+            Satir(view.ObjectSpace, evrak, "869000200140").SthMiktar = 4;
+
+            application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute();
+
+            var db = (SqliteDataLayer)application.DataLayer;
+            var e = ("@e", (object)evrak.EvrIdent);
+            Assert.Equal((12 * 12.5 + 4 * 20 * 0.97) * 42.35 * 0.2, Convert.ToDouble(db.Scalar("SELECT SUM(Tutr) FROM EvrakKdv WHERE EvrIdent = @e", e)), 6);
+            Assert.Equal(1, db.Scalar("SELECT COUNT(*) FROM EvrakEk WHERE EvrIdent = @e AND SevkHazIdn IS NULL", e));
+            Assert.Equal(16d, db.Scalar("SELECT SumMiktar FROM EvrakSum WHERE EvrIdent = @e", e));
+            Assert.Equal(new[] { "Satış Genel", "Satış Siparişi" }, db.Query("SELECT TheKod FROM StokNameDet WHERE TheIdent = @e ORDER BY TheGenel DESC", e).Select(r => (string)r["TheKod"]));
+            var okunan = (SatisSiparis)view.CurrentObject;
+            Assert.NotSame(evrak, okunan);
+            Assert.Equal(new[] { ("T-1001", 12d), ("P-2001", 4d) }, okunan.StokHareketler.OrderBy(s => s.SthSatirNo).Select(s => (s.SthStok.StokKod, s.SthMiktar)));
+            Assert.Equal(new[] { 2d, 4, 4, 2 }, okunan.StokHareketler.First(s => s.SthStok.StokIdent == 1001).BedenDetList.OrderBy(b => Helper.GetBdnSno(b.BdnYat)).Select(b => b.BdnMiktar));
+        }
+
+        [Fact]
+        public void KaydetEksikAlanlaReddedilir()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            evrak.EvrCari = null;
+
+            Assert.Throws<ValidationException>(() => application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute());
+            Assert.True(view.ObjectSpace.IsModified);
+        }
+
+        [Fact]
+        public void SilEvrakiIptalEderVeEskiSistemSilmeProsedurunuCalistirir()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            Satir(view.ObjectSpace, evrak, "869000100102");
+            application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute();
+            int id = evrak.EvrIdent;
+
+            application.MainWindow.GetController<DeleteObjectsViewController>().DeleteAction.DoExecute();
+
+            var db = (SqliteDataLayer)application.DataLayer;
+            Assert.Equal("X", db.Scalar("SELECT EvrStatu FROM Evrak WHERE EvrIdent = @e", ("@e", id)));
+            Assert.Equal("X", db.Scalar("SELECT DISTINCT SthStatu FROM StokHareket WHERE SthEvrIdent = @e", ("@e", id)));
+            Assert.Equal(101, db.Scalar("SELECT LogCariId FROM EvrakLog WHERE LogEvrIdent = @e", ("@e", id)));
+            ListView list = application.CreateListView(application.CreateObjectSpace(), typeof(SatisSiparis), true);
+            application.MainWindow.SetView(list);
+            Assert.Empty(list.CollectionSource.List);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace FENVOTRO.Module.Controllers {
         }
         void ObjectSpace_ObjectDeleted(object? sender, ObjectsManipulatingEventArgs e) {
             foreach (Object _object in e.Objects) {
-                if (_object.GetType() == typeof(Evrak)) {
+                if (_object.GetType().IsSubclassOf(typeof(Evrak))) {
                     ((Evrak)_object).PrxDeleted();
                 }
             }
