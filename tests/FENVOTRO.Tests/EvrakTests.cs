@@ -1,4 +1,5 @@
 using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.Persistent.Validation;
 using DevExpress.Xpo.DB;
@@ -133,5 +134,110 @@ namespace FENVOTRO.Tests
             application.MainWindow.SetView(list);
             Assert.Empty(list.CollectionSource.List);
         }
-    }
+    
+
+        [Fact]
+        public void EvrakListeleriYalnizcaKendiTipindekiAktifEvraklariGosterir()
+        {
+            XafApplication application = TestApp.Start();
+            TestApp.AddUserPar(application);
+            IObjectSpace os = application.CreateObjectSpace();
+            os.CreateObject<OnSiparis>();
+            os.CreateObject<SatisSiparis>();
+            os.CommitChanges();
+
+            foreach (var (type, tip) in new[] { (typeof(OnSiparis), E_EvrTip.SatOnSip), (typeof(SatisSiparis), E_EvrTip.SatSip), (typeof(SevkEmri), E_EvrTip.SevkEmri) })
+            {
+                ListView list = application.CreateListView(application.CreateObjectSpace(), type, true);
+                application.MainWindow.SetView(list);
+                Assert.Equal(tip, ((Evrak)Assert.Single(list.CollectionSource.List)).EvrTip);
+            }
+        }
+
+        [Fact]
+        public void CariSecimiDovizIskontoKdvVeKayitliKuruGetirir()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            IObjectSpace os = view.ObjectSpace;
+
+            evrak.EvrCari = os.GetObjectByKey<Cariler>(102);
+            Assert.Equal("TL", evrak.EvrDvzId.DvzKod);
+            Assert.Equal(0, evrak.EvrIskOrn1);
+            Assert.Equal(10, evrak.EvrKdvOrn);
+            Assert.Equal(1, evrak.EvrDvzKur);
+
+            evrak.EvrCari = os.GetObjectByKey<Cariler>(101);
+            Assert.Equal("USD", evrak.EvrDvzId.DvzKod);
+            Assert.Equal(5, evrak.EvrIskOrn1);
+            Assert.Equal(20, evrak.EvrKdvOrn);
+            Assert.Equal(42.35, evrak.EvrDvzKur);
+
+            evrak.EvrTarih = new DateTime(2026, 12, 2);
+            Assert.Equal(42.4, evrak.EvrDvzKur);
+        }
+
+        [Fact]
+        public void IskontoTipiDuzenlenenAlaniIzlerVeTutarlarYenidenHesaplanir()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            evrak.EvrCari = view.ObjectSpace.GetObjectByKey<Cariler>(102);
+            Satir(view.ObjectSpace, evrak, "869000200140").SthMiktar = 10;
+            PropertyEditor Editor(string name) => view.GetItems<PropertyEditor>().Single(e => e.PropertyName == name);
+            Assert.Equal(5850, evrak.EvrBrtTut);
+
+            Editor(nameof(Evrak.EvrIskOrn1)).SetValueFromControl(10d);
+            Assert.Equal(E_IskTip.Oran, evrak.EvrIskTip1);
+            Assert.Equal(585, evrak.EvrIskTop1);
+
+            Editor(nameof(Evrak.EvrIskTop2)).SetValueFromControl(265d);
+            Assert.Equal(E_IskTip.Tutar, evrak.EvrIskTip2);
+            Assert.Equal(0, evrak.EvrIskOrn2);
+            Assert.Equal(5000, evrak.EvrNetTut, 6);
+            Assert.Equal(500, evrak.EvrKdv, 6);
+            Assert.Equal(5500, evrak.EvrTutar);
+
+            Editor(nameof(Evrak.EvrIskTop2)).SetValueFromControl(7000d);
+            Assert.Equal(new double?[] { 10, 585, 0, 0 }, new[] { evrak.EvrIskOrn1, evrak.EvrIskTop1, evrak.EvrIskOrn2, evrak.EvrIskTop2 });
+        }
+
+        [Fact]
+        public void YeniBarkotSatiriKaydederVeAyniEvrakaYeniSatirAcar()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            IObjectSpace nested = view.ObjectSpace.CreateNestedObjectSpace();
+            StokHareket satir = nested.CreateObject<StokHareket>();
+            satir.SthEvrIdent = nested.GetObject<Evrak>(evrak);
+            satir.Barkod = "869000100102";
+            Window popup = application.CreateWindow(true);
+            popup.SetView(application.CreateDetailView(nested, satir, false));
+
+            Assert.True(popup.GetController<Module.Controllers.NewObjectController>().Actions.Single(a => a.Id == "saveAndNewAction") is DevExpress.ExpressApp.Actions.SimpleAction yeni && yeni.DoExecute());
+
+            var yeniSatir = (StokHareket)popup.View.CurrentObject;
+            Assert.NotSame(satir, yeniSatir);
+            Assert.Same(evrak, yeniSatir.SthEvrIdent);
+            Assert.True(yeniSatir.IsNew);
+            Assert.Contains(satir, evrak.StokHareketler);
+            Assert.Contains(((DevExpress.ExpressApp.Blazor.RecordingJSRuntime)((DevExpress.ExpressApp.Blazor.BlazorApplication)application).ServiceProvider
+                .GetService(typeof(Microsoft.JSInterop.IJSRuntime))).Calls, c => c.identifier == "focusEditor");
+        }
+
+        [Fact]
+        public void CikarModundakiBarkodDigerSatirlardanDuser()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            Satir(view.ObjectSpace, evrak, "869000100102");
+            Satir(view.ObjectSpace, evrak, "869000200140").SthMiktar = 2;
+            StokHareket cikar = view.ObjectSpace.CreateObject<StokHareket>();
+            cikar.SthEvrIdent = evrak;
+            cikar.BarTaskTip = E_BarTaskTip.Cikar;
+            cikar.Barkod = "869000100102";
+
+            application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute();
+
+            StokHareket kalan = Assert.Single(evrak.StokHareketler.Where(s => s.SthStatu == 'A'));
+            Assert.Equal("P-2001", kalan.SthStok.StokKod);
+            Assert.Equal(2, evrak.EvrMiktar);
+        }
+}
 }
