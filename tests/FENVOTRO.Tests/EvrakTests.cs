@@ -239,5 +239,23 @@ namespace FENVOTRO.Tests
             Assert.Equal("P-2001", kalan.SthStok.StokKod);
             Assert.Equal(2, evrak.EvrMiktar);
         }
+
+
+        [Fact]
+        public void BedenSatiriAcilincaSatirinBedenleriYenidenHesaplanir()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            Satir(view.ObjectSpace, evrak, "869000100102");
+            application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute();
+            IObjectSpace os = application.CreateObjectSpace();
+            StokHareket satir = os.GetObjectByKey<SatisSiparis>(evrak.EvrIdent).StokHareketler.Single();
+            BedenHareket m = satir.BedenDetList.Single(b => b.BdnYat == "M");
+            Assert.Equal(0, m.StkMiktar);
+
+            application.CreateWindow(true).SetView(application.CreateDetailView(os, m, false));
+
+            Assert.Equal((24d, 2d, 24d, 2d), (m.StkMiktar, m.Asorti, m.AstMiktar, m.BdnMiktar));
+            Assert.Equal(18, satir.BedenDetList.Single(b => b.BdnYat == "S").StkMiktar);
+        }
 }
 }

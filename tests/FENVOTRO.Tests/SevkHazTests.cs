@@ -54,5 +54,63 @@ namespace FENVOTRO.Tests
             Assert.Equal(1, koli.SevkHazDetaylar.Single(d => d.SvhStkYat == "M").SvhMiktar);
             Assert.Equal(4, messages.Count);
         }
-    }
+    
+
+        static (XafApplication, IObjectSpace) IkiKoli()
+        {
+            XafApplication application = TestApp.Start();
+            IObjectSpace os = application.CreateObjectSpace();
+            SevkHaz sevkHaz = os.GetObjectByKey<SevkHaz>(5001);
+            foreach (string barkod in new[] { "869000100101", "869000100102" })
+            {
+                SevkHazOzet koli = os.CreateObject<SevkHazOzet>();
+                koli.SvoIdent = sevkHaz.SevkHazOzetler.Count + 1;
+                koli.SvoEvrIdent = sevkHaz;
+                koli.Barkod = barkod;
+            }
+            os.CommitChanges();
+            return (application, application.CreateObjectSpace());
+        }
+
+        [Fact]
+        public void YalnizcaSonKoliSilinebilir()
+        {
+            var (application, os) = IkiKoli();
+            ListView list = application.CreateListView(os, typeof(SevkHazOzet), true);
+            application.MainWindow.SetView(list);
+            var koliler = os.GetObjectByKey<SevkHaz>(5001).SevkHazOzetler.OrderBy(k => k.SvoKoliNo).ToList();
+            var delete = application.MainWindow.GetController<DevExpress.ExpressApp.SystemModule.DeleteObjectsViewController>().DeleteAction;
+
+            list.CurrentObject = koliler[0];
+            delete.DoExecute();
+            Assert.Equal("Yalnızca son koliler silinebilir!", application.ShowViewStrategy.Messages.Last().Message);
+            Assert.Equal(2, application.CreateObjectSpace().GetObjectByKey<SevkHaz>(5001).SevkHazOzetler.Count);
+
+            list.CurrentObject = koliler[1];
+            delete.DoExecute();
+            Assert.Equal(koliler[0].SvoIdent, Assert.Single(application.CreateObjectSpace().GetObjectByKey<SevkHaz>(5001).SevkHazOzetler).SvoIdent);
+        }
+
+        [Fact]
+        public void KoliNumarasiSecilinceBilgileriGelirGuncellemeKoliyeYazilir()
+        {
+            var (application, os) = IkiKoli();
+            SevkHaz sevkHaz = os.GetObjectByKey<SevkHaz>(5001);
+            int son = sevkHaz.SevkHazOzetler.Max(k => k.SvoKoliNo);
+
+            sevkHaz.SvoKoliNo = son;
+            sevkHaz.SvkKoliBrut = 12.5;
+            sevkHaz.SvkKoliDara = 0.5;
+            sevkHaz.UpdateKoliData(sevkHaz);
+
+            SevkHazOzet koli = sevkHaz.SevkHazOzetler.Single(k => k.SvoKoliNo == son);
+            Assert.Equal(12, koli.SvkKoliNet);
+            Assert.Equal($"{son} numaralı koli güncellendi.", application.ShowViewStrategy.Messages.Last().Message);
+
+            sevkHaz.SvoKoliNo = 99;
+            Assert.Null(sevkHaz.SvkKoliBrut);
+            sevkHaz.UpdateKoliData(sevkHaz);
+            Assert.Equal("99 numaralı koli bulunamadı!", application.ShowViewStrategy.Messages.Last().Message);
+        }
+}
 }
