@@ -235,7 +235,7 @@ namespace FENVOTRO.Tests
 
             application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute();
 
-            StokHareket kalan = Assert.Single(evrak.StokHareketler.Where(s => s.SthStatu == 'A'));
+            StokHareket kalan = Assert.Single(evrak.StokHareketler, s => s.SthStatu == 'A');
             Assert.Equal("P-2001", kalan.SthStok.StokKod);
             Assert.Equal(2, evrak.EvrMiktar);
         }
@@ -256,6 +256,20 @@ namespace FENVOTRO.Tests
 
             Assert.Equal((24d, 2d, 24d, 2d), (m.StkMiktar, m.Asorti, m.AstMiktar, m.BdnMiktar));
             Assert.Equal(18, satir.BedenDetList.Single(b => b.BdnYat == "S").StkMiktar);
+        }
+
+
+        [Fact]
+        public void KayitliKuruOlmayanTarihinKurlariMerkezBankasindanGeriyeDogruCekilir()
+        {
+            var (application, view, evrak) = SiparisGorunumu();
+            using var tcmb = TcmbServer.Program.Start(Helper.Configuration["TcmbKurlar"], "kurlar.csv");
+            evrak.EvrDvzId = view.ObjectSpace.GetObjectByKey<Dovizler>(2);
+
+            evrak.EvrTarih = new DateTime(2026, 12, 6);
+
+            Assert.Equal(42.45, evrak.EvrDvzKur);
+            Assert.Equal(new DateTime(2026, 12, 6), evrak.DovizEvr.EvrTarih);
         }
 }
 }

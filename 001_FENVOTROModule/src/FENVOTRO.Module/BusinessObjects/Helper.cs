@@ -130,7 +130,7 @@ namespace FENVOTRO.Module.BusinessObjects
                             System.Xml.XmlNodeList nodeListKod = xmldoc.SelectNodes("/Tarih_Date/Currency/@Kod");                           
                             System.Xml.XmlNodeList nodeListFB = xmldoc.SelectNodes("/Tarih_Date/Currency/ForexBuying");
                             dovizkur = new DovizEvr(session);
-                            dovizkur.EvrTarih = newTarih;
+                            dovizkur.EvrTarih = tarih.Date;
                             dovizkur.EvrUpdate = DateTime.Now;
 
                             for (int j = 0; j < nodeList.Count; j++)
@@ -139,7 +139,7 @@ namespace FENVOTRO.Module.BusinessObjects
                                 if(d != null)
                                 {
                                     DovizKur kur = new DovizKur(session);
-                                    kur.KurTarih = newTarih;
+                                    kur.KurTarih = tarih.Date;
                                     kur.KurDvzId = d;
                                     kur.KurTaban = d.DvzTaban;
                                     kur.KurDeger = DovizDoubleParse(nodeListFB.Item(j).InnerText);
