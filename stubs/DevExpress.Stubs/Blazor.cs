@@ -136,9 +136,27 @@ namespace DevExpress.ExpressApp.Blazor
     {
         public BlazorApplication()
         {
-            ServiceProvider = new ServiceCollection().AddSingleton<IJSRuntime, RecordingJSRuntime>().BuildServiceProvider();
+            ServiceProvider = new ServiceCollection().AddSingleton<IJSRuntime, RecordingJSRuntime>()
+                .AddSingleton<Services.IXafApplicationProvider>(new XafApplicationProvider(this)).BuildServiceProvider();
         }
         public IServiceProvider ServiceProvider { get; set; }
+        protected override DevExpress.ExpressApp.Editors.ListEditor CreateListEditor() => new Editors.DxGridListEditor();
+    }
+
+    class XafApplicationProvider : Services.IXafApplicationProvider
+    {
+        readonly XafApplication application;
+        public XafApplicationProvider(XafApplication application) { this.application = application; }
+        public XafApplication GetApplication() => application;
+    }
+}
+
+namespace DevExpress.ExpressApp.Blazor.Editors
+{
+    /// <summary>The grid of a list view; only its header template is kept (nothing is rendered).</summary>
+    public class DxGridListEditor : DevExpress.ExpressApp.Editors.ListEditor
+    {
+        public RenderFragment HeaderTemplate { get; set; }
     }
 }
 

@@ -220,7 +220,9 @@ namespace DevExpress.ExpressApp
             new DetailView(this, objectSpace, obj, Model.GetViewNode<IModelDetailView>(obj.GetType().Name + "_DetailView", "DetailView"), isRoot);
 
         public ListView CreateListView(IObjectSpace objectSpace, Type objectType, bool isRoot) =>
-            new ListView(this, objectSpace, objectType, Model.GetViewNode<IModelListView>(objectType.Name + "_ListView", "ListView"), isRoot);
+            new ListView(this, objectSpace, objectType, Model.GetViewNode<IModelListView>(objectType.Name + "_ListView", "ListView"), isRoot) { Editor = CreateListEditor() };
+
+        protected virtual ListEditor CreateListEditor() => null;
 
         internal IEnumerable<Type> ControllerTypes =>
             ExportedTypes.Where(t => typeof(Controller).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
@@ -408,6 +410,7 @@ namespace DevExpress.ExpressApp
             CollectionSource = new CollectionSource(objectSpace, objectType);
         }
         public CollectionSource CollectionSource { get; }
+        public ListEditor Editor { get; internal set; }
         public new IModelListView Model => (IModelListView)base.Model;
     }
 }
@@ -440,6 +443,9 @@ namespace DevExpress.ExpressApp.Utils
 
 namespace DevExpress.ExpressApp.Editors
 {
+    /// <summary>Shows a list view's objects; the platform gives its own kind.</summary>
+    public abstract class ListEditor { }
+
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ViewItemAttribute : Attribute { public ViewItemAttribute(Type modelType) { ModelType = modelType; } public Type ModelType { get; } }
 

@@ -64,18 +64,6 @@ namespace FENVOTRO.Tests
         }
     
 
-        static (XafApplication, DetailView, SatisSiparis) SiparisGorunumu()
-        {
-            XafApplication application = TestApp.Start();
-            TestApp.AddUserPar(application);
-            IObjectSpace os = application.CreateObjectSpace();
-            SatisSiparis evrak = os.CreateObject<SatisSiparis>();
-            evrak.EvrTarih = new DateTime(2026, 12, 1);
-            DetailView view = application.CreateDetailView(os, evrak);
-            application.MainWindow.SetView(view);
-            return (application, view, evrak);
-        }
-
         static StokHareket Satir(IObjectSpace os, Evrak evrak, string barkod)
         {
             StokHareket satir = os.CreateObject<StokHareket>();
@@ -87,7 +75,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void KaydetKdvEkBilgiToplamIsimDetayiYazarVeAyniSatirlariBirlestirir()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             Satir(view.ObjectSpace, evrak, "869000100102");
             Satir(view.ObjectSpace, evrak, "869000100102");
             Satir(view.ObjectSpace, evrak, "869000200140").SthMiktar = 4;
@@ -109,7 +97,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void KaydetEksikAlanlaReddedilir()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             evrak.EvrCari = null;
 
             Assert.Throws<ValidationException>(() => application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute());
@@ -119,7 +107,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void SilEvrakiIptalEderVeEskiSistemSilmeProsedurunuCalistirir()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             Satir(view.ObjectSpace, evrak, "869000100102");
             application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute();
             int id = evrak.EvrIdent;
@@ -157,7 +145,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void CariSecimiDovizIskontoKdvVeKayitliKuruGetirir()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             IObjectSpace os = view.ObjectSpace;
 
             evrak.EvrCari = os.GetObjectByKey<Cariler>(102);
@@ -179,7 +167,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void IskontoTipiDuzenlenenAlaniIzlerVeTutarlarYenidenHesaplanir()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             evrak.EvrCari = view.ObjectSpace.GetObjectByKey<Cariler>(102);
             Satir(view.ObjectSpace, evrak, "869000200140").SthMiktar = 10;
             PropertyEditor Editor(string name) => view.GetItems<PropertyEditor>().Single(e => e.PropertyName == name);
@@ -203,7 +191,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void YeniBarkotSatiriKaydederVeAyniEvrakaYeniSatirAcar()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             IObjectSpace nested = view.ObjectSpace.CreateNestedObjectSpace();
             StokHareket satir = nested.CreateObject<StokHareket>();
             satir.SthEvrIdent = nested.GetObject<Evrak>(evrak);
@@ -225,7 +213,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void CikarModundakiBarkodDigerSatirlardanDuser()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             Satir(view.ObjectSpace, evrak, "869000100102");
             Satir(view.ObjectSpace, evrak, "869000200140").SthMiktar = 2;
             StokHareket cikar = view.ObjectSpace.CreateObject<StokHareket>();
@@ -244,7 +232,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void BedenSatiriAcilincaSatirinBedenleriYenidenHesaplanir()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             Satir(view.ObjectSpace, evrak, "869000100102");
             application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute();
             IObjectSpace os = application.CreateObjectSpace();
@@ -262,7 +250,7 @@ namespace FENVOTRO.Tests
         [Fact]
         public void KayitliKuruOlmayanTarihinKurlariMerkezBankasindanGeriyeDogruCekilir()
         {
-            var (application, view, evrak) = SiparisGorunumu();
+            var (application, view, evrak) = TestApp.SiparisGorunumu();
             using var tcmb = TcmbServer.Program.Start(Helper.Configuration["TcmbKurlar"], "kurlar.csv");
             evrak.EvrDvzId = view.ObjectSpace.GetObjectByKey<Dovizler>(2);
 

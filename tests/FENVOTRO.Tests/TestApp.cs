@@ -37,5 +37,18 @@ namespace FENVOTRO.Tests
             par.KdvUygula = true;
             os.CommitChanges();
         }
+
+        /// <summary>A new sales order of 1 December 2026 with the user's defaults, in a detail view of the main window.</summary>
+        public static (XafApplication, DetailView, SatisSiparis) SiparisGorunumu()
+        {
+            XafApplication application = Start();
+            AddUserPar(application);
+            IObjectSpace os = application.CreateObjectSpace();
+            SatisSiparis evrak = os.CreateObject<SatisSiparis>();
+            evrak.EvrTarih = new DateTime(2026, 12, 1);
+            DetailView view = application.CreateDetailView(os, evrak);
+            application.MainWindow.SetView(view);
+            return (application, view, evrak);
+        }
     }
 }
