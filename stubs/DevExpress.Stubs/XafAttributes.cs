@@ -48,11 +48,8 @@ namespace DevExpress.ExpressApp.DC
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
     public sealed class NavigationItemAttribute : Attribute
     {
-        public NavigationItemAttribute() : this(true) { }
         public NavigationItemAttribute(bool isNavigationItem) { IsNavigationItem = isNavigationItem; }
-        public NavigationItemAttribute(string group) : this(true) { Group = group; }
         public bool IsNavigationItem { get; }
-        public string Group { get; }
     }
     [AttributeUsage(AttributeTargets.All)] public sealed class XafDisplayNameAttribute : Attribute { public XafDisplayNameAttribute(string displayName) { DisplayName = displayName; } public string DisplayName { get; } }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)] public sealed class DomainComponentAttribute : Attribute { }
@@ -128,10 +125,6 @@ namespace DevExpress.ExpressApp
     }
 
     /// <summary>A plain object shown in views without being stored.</summary>
-    public abstract class NonPersistentBaseObject : INotifyPropertyChanged
-    {
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    }
+    public abstract class NonPersistentBaseObject { }
 
 }

@@ -129,9 +129,7 @@ namespace DevExpress.ExpressApp
         public XafApplication() { ApplicationHelper.Instance.Application = this; }
 
         public string Title { get; set; } = "FENVOTRO";
-        public string ApplicationName { get; set; } = "FENVOTRO";
         public string ConnectionString { get; set; }
-        public IList<ModuleBase> Modules => modules;
         public ApplicationModel Model { get; } = new();
         public ShowViewStrategyBase ShowViewStrategy { get; } = new();
         public Window MainWindow { get; private set; }
@@ -253,7 +251,6 @@ namespace DevExpress.ExpressApp
         public XafApplication Application { get; }
         public bool IsPopup { get; }
         public View View { get; private set; }
-        public IEnumerable<Controller> Controllers => controllers;
         public event EventHandler<ViewChangedEventArgs> ViewChanged;
 
         public T GetController<T>() where T : Controller => controllers.OfType<T>().FirstOrDefault();
@@ -471,7 +468,6 @@ namespace DevExpress.ExpressApp.Editors
     {
         public PropertyEditor(Type objectType, string propertyName) : base(objectType, propertyName) { PropertyName = propertyName; }
         public string PropertyName { get; }
-        public object PropertyValue => CurrentObject?.GetType().GetProperty(PropertyName)?.GetValue(CurrentObject);
         public event EventHandler ControlValueChanged;
         protected override object CreateControlCore() => new object();
 

@@ -124,7 +124,6 @@ namespace DevExpress.ExpressApp.Security
         public const string Read = "Read";
         public const string Write = "Write";
         public const string Create = "Create";
-        public const string Delete = "Delete";
         public const string Navigate = "Navigate";
         public const string ReadWriteAccess = "Read;Write";
     }

@@ -8,7 +8,7 @@ using System.Xml.Linq;
 namespace DevExpress.ExpressApp.Model
 {
     public interface IModelNode { string Id { get; } }
-    public interface IModelView : IModelNode { string Caption { get; set; } }
+    public interface IModelView : IModelNode { }
     public interface IModelListView : IModelView { }
     public interface IModelDetailView : IModelView { }
     public interface IModelViewItem : IModelNode { }

@@ -10,7 +10,7 @@ namespace DevExpress.Xpo
 {
     public interface IDataLayer : IDisposable { }
 
-    public class XPBaseObject : INotifyPropertyChanged
+    public class XPBaseObject
     {
         readonly Dictionary<string, object> collections = new();
 
@@ -30,7 +30,6 @@ namespace DevExpress.Xpo
         [NonPersistent] public bool IsSaving { get; internal set; }
         [NonPersistent] public bool IsDeleted { get; internal set; }
 
-        public event PropertyChangedEventHandler PropertyChanged;
         internal event EventHandler ObjectChanged;
 
         public virtual void AfterConstruction() { }
@@ -57,7 +56,6 @@ namespace DevExpress.Xpo
         {
             if (IsLoading) return;
             Session?.MarkModified(this);
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             ObjectChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -200,7 +198,6 @@ namespace DevExpress.Xpo
         internal void MarkModified(XPBaseObject obj) { if (!newObjects.Contains(obj) && !modified.Contains(obj)) modified.Add(obj); }
 
         public bool IsNewObject(object theObject) => newObjects.Contains(theObject as XPBaseObject);
-        public bool IsObjectToSave(object theObject) => newObjects.Contains(theObject) || modified.Contains(theObject) || deleted.Contains(theObject);
         public IEnumerable<XPBaseObject> GetObjectsToSave() => newObjects.Concat(modified).Concat(deleted).Distinct().ToList();
 
         /// <summary>Forgets the unsaved changes of one object (a new one is dropped and taken out of its collections).</summary>
