@@ -133,8 +133,7 @@ namespace DevExpress.Xpo
 
         void IXPAssociationList.AddFromSync(XPBaseObject item)
         {
-            if (items == null) { _ = Items; if (items.Contains((T)(object)item)) { ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.ItemAdded, items.IndexOf((T)(object)item))); return; } }
-            if (items.Contains((T)(object)item)) return;
+            if (Items.Contains((T)(object)item)) return;
             Attach((T)(object)item);
             ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.ItemAdded, items.Count - 1));
         }
