@@ -69,7 +69,6 @@ namespace DevExpress.Xpo
         internal IXPAssociationList FindLoadedCollection(string propertyName) =>
             collections.TryGetValue(propertyName, out object c) ? (IXPAssociationList)c : null;
         internal IXPAssociationList GetAssociationList(PropertyInfo property) => (IXPAssociationList)property.GetValue(this);
-        internal IEnumerable<IXPAssociationList> LoadedCollections => collections.Values.Cast<IXPAssociationList>();
     }
 
     [DeferredDeletion(true)]
@@ -364,7 +363,7 @@ namespace DevExpress.Xpo
                         o.IsSaving = true;
                         o.OnSaving();
                     }
-                Layer.Write(this, processed.Where(o => !(o.IsDeleted && newObjects.Contains(o))), newObjects, linkChanges.Select(c => (c.info, c.owner, c.item, c.add)).ToList());
+                Layer.Write(this, processed.Where(o => !(o.IsDeleted && newObjects.Contains(o))), newObjects, linkChanges);
                 foreach (XPBaseObject o in processed)
                 {
                     if (o.IsDeleted) identityMap.Remove((o.ClassInfo.Root.ClassType, GetKeyValue(o)));
