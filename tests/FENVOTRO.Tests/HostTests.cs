@@ -39,6 +39,13 @@ namespace FENVOTRO.Tests
             Assert.Equal("User", SecuritySystem.CurrentUserName);
 
             Assert.Throws<AuthenticationException>(() => application.Logon("Admin", "yanlis"));
+
+            var configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").AddInMemoryCollection(new Dictionary<string, string>
+                { ["ConnectionStrings:ConnectionString"] = $"Data Source=file:{Guid.NewGuid():N}?mode=memory&cache=shared", ["AdminPassword"] = "Gizli1" }).Build();
+            application = Program.CreateApplication(configuration);
+            Assert.Throws<AuthenticationException>(() => application.Logon("Admin", ""));
+            application.Logon("Admin", "Gizli1");
+            Assert.Equal("Admin", SecuritySystem.CurrentUserName);
         }
 
         [Fact]

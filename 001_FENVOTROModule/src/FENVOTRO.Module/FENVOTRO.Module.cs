@@ -55,7 +55,7 @@ namespace FENVOTRO.Module.DatabaseUpdate {
             if(user == null) {
                 user = ObjectSpace.CreateObject<ApplicationUser>();
                 user.UserName = "User";
-                user.SetPassword("");
+                user.SetPassword(Helper.Configuration?["UserPassword"] ?? "");
                 ObjectSpace.CommitChanges(); //This line persists created object(s).
                 ((ISecurityUserWithLoginInfo)user).CreateUserLoginInfo(SecurityDefaults.PasswordAuthentication, 
                     ObjectSpace.GetKeyValueAsString(user)); // If a user named 'User' doesn't exist in the database, create this user
@@ -68,7 +68,7 @@ namespace FENVOTRO.Module.DatabaseUpdate {
             if(userAdmin == null) {
                 userAdmin = ObjectSpace.CreateObject<ApplicationUser>();
                 userAdmin.UserName = "Admin";
-                userAdmin.SetPassword("");
+                userAdmin.SetPassword(Helper.Configuration?["AdminPassword"] ?? "");
                 ObjectSpace.CommitChanges(); //This line persists created object(s).
                 ((ISecurityUserWithLoginInfo)userAdmin).CreateUserLoginInfo(SecurityDefaults.PasswordAuthentication, 
                     ObjectSpace.GetKeyValueAsString(userAdmin)); // If a user named 'Admin' doesn't exist in the database, create this user
