@@ -95,6 +95,7 @@ namespace FENVOTRO.Tests
             TestApp.AddUserPar(application);
 
             Assert.Equal("P01", Assert.Single(application.CreateObjectSpace().GetObjects<PersKod>(criteria)).PerKod);
+            Assert.Equal("1", ((ICustomFunctionOperatorFormattable)new FunctionGETPERSID()).Format(typeof(object)));
         }
     }
 }

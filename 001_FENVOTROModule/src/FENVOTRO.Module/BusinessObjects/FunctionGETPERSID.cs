@@ -29,7 +29,7 @@ namespace FENVOTRO.Module.BusinessObjects
         }
         public String Format(Type providerType, params string[] operands)
         {
-            return operands[0];
+            return FunctionGETPERSID.GETPERSID().ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
         string ICustomFunctionOperator.Name
         {
