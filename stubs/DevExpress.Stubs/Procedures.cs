@@ -156,12 +156,14 @@ namespace DevExpress.Xpo.DB
                 c.Db.Run("DELETE FROM StokHareket WHERE SthEvrIdent = @e AND SthStatu = 'X'", e);
                 var pairs = c.Db.Query("SELECT * FROM (SELECT SthIdent, (SELECT SthIdent FROM StokHareket x WHERE x.SthEvrIdent = a.SthEvrIdent AND x.SthStok = a.SthStok " +
                     "AND x.SthDvzId = a.SthDvzId AND x.SthFytTip = a.SthFytTip AND x.SthDvzFiyat = a.SthDvzFiyat AND x.SthKdvOran = a.SthKdvOran AND x.SthStatu = 'A' " +
-                    "AND x.SthIdent > a.SthIdent LIMIT 1) AS RptSthIdent FROM StokHareket a WHERE SthEvrIdent = @e) WHERE RptSthIdent IS NOT NULL ORDER BY RptSthIdent DESC", e);
+                    "AND x.SthIdent > a.SthIdent ORDER BY x.SthIdent LIMIT 1) AS RptSthIdent FROM StokHareket a WHERE SthEvrIdent = @e) WHERE RptSthIdent IS NOT NULL ORDER BY RptSthIdent DESC", e);
                 foreach (var pair in pairs)
                 {
                     var s = ("@s", pair["SthIdent"]); var r = ("@r", pair["RptSthIdent"]);
-                    c.Db.Run("UPDATE BedenHareket SET BdnMiktar = BdnMiktar + (SELECT x.BdnMiktar FROM BedenHareket x WHERE x.BdnIdent = @r AND x.BdnDik = BedenHareket.BdnDik " +
-                        "AND x.BdnYat = BedenHareket.BdnYat AND x.BdnStatu = 'A') WHERE BdnIdent = @s", s, r);
+                    c.Db.Run("UPDATE BedenHareket SET BdnMiktar = BdnMiktar + IFNULL((SELECT x.BdnMiktar FROM BedenHareket x WHERE x.BdnIdent = @r AND x.BdnDik = BedenHareket.BdnDik " +
+                        "AND x.BdnYat = BedenHareket.BdnYat AND x.BdnStatu = 'A'), 0) WHERE BdnIdent = @s", s, r);
+                    c.Db.Run("UPDATE BedenHareket SET BdnIdent = @s WHERE BdnIdent = @r AND BdnStatu = 'A' AND NOT EXISTS (SELECT * FROM BedenHareket x " +
+                        "WHERE x.BdnIdent = @s AND x.BdnDik = BedenHareket.BdnDik AND x.BdnYat = BedenHareket.BdnYat)", s, r);
                     c.Db.Run("DELETE FROM BedenHareket WHERE BdnIdent = @r", r);
                     c.Db.Run("UPDATE StokHareket SET SthMiktar = SthMiktar + (SELECT SthMiktar FROM StokHareket WHERE SthIdent = @r), " +
                         "SthYrlNetTut = SthYrlNetTut + (SELECT SthYrlNetTut FROM StokHareket WHERE SthIdent = @r) WHERE SthIdent = @s", s, r);

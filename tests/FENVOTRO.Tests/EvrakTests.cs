@@ -95,6 +95,22 @@ namespace FENVOTRO.Tests
         }
 
         [Fact]
+        public void BirlestirmeTekrarSatirinBedenleriniKaybetmez()
+        {
+            XafApplication application = TestApp.Start();
+            var db = (SqliteDataLayer)application.DataLayer;
+            db.Run("INSERT INTO StokHareket (SthIdent, SthEvrIdent, SthStok, SthMiktar, SthDvzFiyat, SthDvzId, SthFytTip, SthKdvOran, SthYrlNetTut, SthStatu) VALUES (6003, 5001, 1001, 4, 12.5, 2, 1, 20, 2117.5, 'A')");
+            db.Run("INSERT INTO BedenHareket (BdnIdent, BdnSthTip, BdnYat, BdnDik, BdnMiktar, BdnStatu) VALUES (6003, 3, 'M', '', 3, 'A'), (6003, 3, 'XXL', '', 1, 'A')");
+
+            ((DevExpress.ExpressApp.Xpo.XPObjectSpace)application.CreateObjectSpace()).Session.ExecuteSproc("FENVOTRO_JoinEvrSatir", new DevExpress.Data.Filtering.OperandParameter("@EvrIdent", 5001));
+
+            Assert.Equal(new[] { ("L", 2d), ("M", 5d), ("S", 1d), ("XL", 1d), ("XXL", 1d) },
+                db.Query("SELECT BdnYat, BdnMiktar FROM BedenHareket WHERE BdnIdent = 6001 ORDER BY BdnYat").Select(r => ((string)r["BdnYat"], Convert.ToDouble(r["BdnMiktar"]))));
+            Assert.Equal(10d, db.Scalar("SELECT SthMiktar FROM StokHareket WHERE SthIdent = 6001"));
+            Assert.Null(db.Scalar("SELECT SthIdent FROM StokHareket WHERE SthIdent = 6003"));
+        }
+
+        [Fact]
         public void KaydetEksikAlanlaReddedilir()
         {
             var (application, view, evrak) = TestApp.SiparisGorunumu();

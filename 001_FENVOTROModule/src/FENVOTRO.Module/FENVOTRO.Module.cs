@@ -231,7 +231,8 @@ and x.SthFytTip=a.SthFytTip
 and x.SthDvzFiyat=a.SthDvzFiyat
 and x.SthKdvOran=a.SthKdvOran
 and x.SthStatu='A'
-and x.SthIdent>a.SthIdent) 
+and x.SthIdent>a.SthIdent
+order by x.SthIdent) 
 from StokHareket a where SthEvrIdent=@EvrIdent 
 ) x
 where RptSthIdent is not null
@@ -242,8 +243,12 @@ fetch from CursorSatir into @SthIdent,@RptSthIdent
 while @@FETCH_STATUS=0
 begin
 
-update a set BdnMiktar+=(select BdnMiktar from BedenHareket x where BdnIdent=@RptSthIdent and x.BdnDik=a.BdnDik and x.BdnYat=a.BdnYat and x.BdnStatu='A')
+update a set BdnMiktar+=isnull((select BdnMiktar from BedenHareket x where BdnIdent=@RptSthIdent and x.BdnDik=a.BdnDik and x.BdnYat=a.BdnYat and x.BdnStatu='A'),0)
 from BedenHareket a where BdnIdent=@SthIdent
+
+update a set BdnIdent=@SthIdent
+from BedenHareket a where BdnIdent=@RptSthIdent and BdnStatu='A'
+and not exists(select * from BedenHareket x where x.BdnIdent=@SthIdent and x.BdnDik=a.BdnDik and x.BdnYat=a.BdnYat)
 
 delete from BedenHareket where BdnIdent=@RptSthIdent
 
