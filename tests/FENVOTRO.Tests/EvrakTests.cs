@@ -178,6 +178,12 @@ namespace FENVOTRO.Tests
 
             evrak.EvrTarih = new DateTime(2026, 12, 2);
             Assert.Equal(42.4, evrak.EvrDvzKur);
+
+            Satir(os, evrak, "869000100102");
+            evrak.EvrTarih = new DateTime(2026, 12, 20);
+            Assert.Equal(0, evrak.EvrDvzKur);
+            Assert.True(evrak.EvrKdv > 0);
+            Assert.Equal((0d, 0d), (evrak.EvrNetTut, evrak.EvrTutar));
         }
 
         [Fact]

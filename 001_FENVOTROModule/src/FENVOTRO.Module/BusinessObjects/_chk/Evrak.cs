@@ -211,7 +211,7 @@ namespace FENVOTRO.Module.BusinessObjects
         [XafDisplayName("YP.İsk.Tut2"), ModelDefault("DisplayFormat", "{0:n2}"), ModelDefault("EditMask", "n2")]
         public double EvrYrlIskTop2 { get => EvrIskTop2 != null ? ((double)EvrIskTop2) * EvrDvzKur : 0; }
         [XafDisplayName("KDV Mat."), ModelDefault("DisplayFormat", "{0:n2}"), ModelDefault("EditMask", "n2")]
-        public double EvrNetTut { get => EvrYrlNetTut == 0 ? 0 : (EvrYrlNetTut / EvrDvzKur); }
+        public double EvrNetTut { get => (EvrYrlNetTut == 0 || EvrDvzKur == 0) ? 0 : (EvrYrlNetTut / EvrDvzKur); }
         [XafDisplayName("YP.Kdv Mat"), ModelDefault("DisplayFormat", "{0:n2}"), ModelDefault("EditMask", "n2")]
         public double EvrYrlNetTut { get => (EvrYrlBrtTut - (EvrYrlIskTop1 + EvrYrlIskTop2)); }
         [XafDisplayName("Kdv Oranı"), ModelDefault("AllowEdit", "false"), ModelDefault("DisplayFormat", "% {0:n2}"), ModelDefault("EditMask", "n2")]
@@ -229,7 +229,7 @@ namespace FENVOTRO.Module.BusinessObjects
                     EvrYrlTutar = Math.Round((EvrYrlNetTut + (_EvrKdv * EvrDvzKur)), 2);
                     if (EvrYrlTutar != 0)
                     {
-                        EvrTutar = EvrYrlTutar > 0 ? Math.Round(EvrYrlTutar / EvrDvzKur, 2) : 0;
+                        EvrTutar = EvrYrlTutar > 0 && EvrDvzKur != 0 ? Math.Round(EvrYrlTutar / EvrDvzKur, 2) : 0;
                     }
                 }
                 return _EvrKdv;
@@ -243,7 +243,7 @@ namespace FENVOTRO.Module.BusinessObjects
                         EvrYrlTutar = Math.Round((EvrYrlNetTut + EvrYrlKdv), 2);
                         if (EvrYrlTutar != 0)
                         {
-                            EvrTutar = EvrYrlTutar > 0 ? Math.Round(EvrYrlTutar / EvrDvzKur, 2) : 0;
+                            EvrTutar = EvrYrlTutar > 0 && EvrDvzKur != 0 ? Math.Round(EvrYrlTutar / EvrDvzKur, 2) : 0;
                         }
                     }
                 }
