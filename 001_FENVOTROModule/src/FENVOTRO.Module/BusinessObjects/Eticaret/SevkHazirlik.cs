@@ -133,7 +133,9 @@ namespace FENVOTRO.Module.BusinessObjects
         public override void AfterConstruction()
         {
             base.AfterConstruction();
-            SvhIdent = new Random().Next();
+            int svhIdent;
+            do svhIdent = Random.Shared.Next(); while (Session.GetObjectByKey<SevkHazDetay>(svhIdent) != null);
+            SvhIdent = svhIdent;
         }
     }
 
