@@ -52,6 +52,9 @@ namespace FENVOTRO.Tests
             koli.Barkod = "869000100102";
             Assert.Equal(5, koli.SvoMiktar);
             Assert.Equal(1, koli.SevkHazDetaylar.Single(d => d.SvhStkYat == "M").SvhMiktar);
+            koli.Barkod = "869000100101";
+            Assert.DoesNotContain(koli.SevkHazDetaylar, d => d.SvhStkYat == "S");
+            Assert.Equal((4d, 4d), (koli.SvoMiktar, sevkHaz.EvrMiktarH));
             Assert.Equal(4, messages.Count);
         }
     
