@@ -40,11 +40,9 @@ namespace FENVOTRO.Tests
 
             Assert.Throws<AuthenticationException>(() => application.Logon("Admin", "yanlis"));
 
-            var configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").AddInMemoryCollection(new Dictionary<string, string>
-                { ["ConnectionStrings:ConnectionString"] = $"Data Source=file:{Guid.NewGuid():N}?mode=memory&cache=shared", ["AdminPassword"] = "Gizli1" }).Build();
-            application = Program.CreateApplication(configuration);
-            Assert.Throws<AuthenticationException>(() => application.Logon("Admin", ""));
-            application.Logon("Admin", "Gizli1");
+            var settings = new Dictionary<string, string> { ["AdminPassword"] = "Gizli1" };
+            Assert.Throws<AuthenticationException>(() => TestApp.Start("Admin", "", settings));
+            TestApp.Start("Admin", "Gizli1", settings);
             Assert.Equal("Admin", SecuritySystem.CurrentUserName);
         }
 

@@ -12,10 +12,11 @@ namespace FENVOTRO.Tests
     /// <summary>The application as the start builds it, on a new in-memory database (so with the older ERP's seed).</summary>
     static class TestApp
     {
-        public static BlazorApplication Start(string userName = "Admin", string password = "")
+        public static BlazorApplication Start(string userName = "Admin", string password = "", Dictionary<string, string> settings = null)
         {
             IConfiguration configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json")
                 .AddInMemoryCollection(new Dictionary<string, string> { ["ConnectionStrings:ConnectionString"] = $"Data Source=file:{Guid.NewGuid():N}?mode=memory&cache=shared" })
+                .AddInMemoryCollection(settings ?? new Dictionary<string, string>())
                 .Build();
             BlazorApplication application = Program.CreateApplication(configuration);
             application.Logon(userName, password);
