@@ -1,5 +1,5 @@
 // Stand-in for the stored procedures and triggers of SQL Server: SQLite cannot run T-SQL, so each FENVOTRO_* procedure
-// and trigger is C# written from its T-SQL text in FENVOTRO.Module.cs, and each procedure of the older ERP (I_*, D_*)
+// and trigger is C# written from its T-SQL text in DatabaseUpdate/Updater.cs, and each procedure of the older ERP (I_*, D_*)
 // is C# written from what its callers pass and read. All of them work on the tables of the database.
 using System.Globalization;
 
@@ -85,7 +85,7 @@ namespace DevExpress.Xpo.DB
                 ("@e", c["EvrIdent"]), ("@c", c["EvrOldCarId"]), ("@s", c["EvrOldSezn"]), ("@d", c["EvrOldDoviz"]), ("@b", c["EvrOldBrut"]),
                 ("@o", c["EvrOldOde"]), ("@k", c["EvrOldKur"]), ("@t", c["EvrOldTarih"]), ("@u", c["EvrDelUsr"]), ("@n", DateTime.Now));
 
-            // ---- FENVOTRO_* procedures, from their T-SQL in FENVOTRO.Module.cs ----
+            // ---- FENVOTRO_* procedures, from their T-SQL in DatabaseUpdate/Updater.cs ----
             p["FENVOTRO_GetEvrNum"] = c =>
             {
                 object max = Exec(c, "I_EvrMax", ("Tip", c["Tip"]), ("Rslt", c["Rslt"]))["Rslt"];
