@@ -49,10 +49,10 @@ namespace FENVOTRO.Module.BusinessObjects
                     bdnorder.Bdn = bdn;
                     bdnorders.Add(bdnorder);
                 }
-                BdnOrder xx = bdnorders.FirstOrDefault(x => x.Bdn == Bdn.Trim());
-                if(xx != null)
+                BdnOrder order = bdnorders.FirstOrDefault(x => x.Bdn == Bdn.Trim());
+                if(order != null)
                 {
-                    res = xx.Sno;
+                    res = order.Sno;
                 }
 
 
@@ -200,7 +200,7 @@ namespace FENVOTRO.Module.BusinessObjects
             }
             return null;
         }
-        public static int GetBarLenght(Session session, AppUserPar userPar)
+        public static int GetBarLength(Session session, AppUserPar userPar)
         {
             if(userPar == null)
             {

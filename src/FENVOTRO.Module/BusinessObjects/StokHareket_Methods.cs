@@ -152,13 +152,13 @@ namespace FENVOTRO.Module.BusinessObjects
 
             if (!String.IsNullOrEmpty(barkod))
             {
-                int barcodeLenght = Helper.GetBarLenght(this.Session, this.GetUserPar());
-                if (barcodeLenght != 0)
+                int barcodeLength = Helper.GetBarLength(this.Session, this.GetUserPar());
+                if (barcodeLength != 0)
                 {
-                    if (barkod.Length >= barcodeLenght)
+                    if (barkod.Length >= barcodeLength)
                     {
                         //Ek olarak okutulan kırkmayı engeller..
-                        barkod = barkod.Substring(0, barcodeLenght);
+                        barkod = barkod.Substring(0, barcodeLength);
                     }
                 }
 

@@ -24,15 +24,15 @@ namespace FENVOTRO.Module.Controllers {
         }
 
         private void DeleteController_Deleting(object? sender, DeletingEventArgs e) {
-            var SevkHazOzet = (SevkHazOzet)e.Objects[0];
-            if (SevkHazOzet.SvoEvrIdent.SevkHazOzetler.Count > e.Objects.Count) {
+            var sevkHazOzet = (SevkHazOzet)e.Objects[0];
+            if (sevkHazOzet.SvoEvrIdent.SevkHazOzetler.Count > e.Objects.Count) {
                 var silinecekler = new List<SevkHazOzet>();
                 foreach (SevkHazOzet item in e.Objects) {
                     silinecekler.Add(item);
                 }
 
                 var kalanlar = new List<SevkHazOzet>();
-                kalanlar.AddRange(SevkHazOzet.SvoEvrIdent.SevkHazOzetler);
+                kalanlar.AddRange(sevkHazOzet.SvoEvrIdent.SevkHazOzetler);
                 foreach (var item in silinecekler.OrderByDescending(x=>x.SvoKoliNo)) {
                     if(kalanlar.Last().SvoKoliNo == item.SvoKoliNo) {
                         kalanlar.Remove(item);

@@ -80,9 +80,9 @@ namespace FENVOTRO.Module.Controllers {
             IObjectSpace nestedObjectSpace = this.Application.MainWindow.View.ObjectSpace.CreateNestedObjectSpace();
             if (View.ObjectTypeInfo.Type == typeof(StokHareket)) {
                 Evrak evrak = ((StokHareket)View.CurrentObject).SthEvrIdent;
-                StokHareket stokHaraket = nestedObjectSpace.CreateObject<StokHareket>();
-                stokHaraket.SthEvrIdent = nestedObjectSpace.GetObject<Evrak>(evrak);
-                DetailView detailView = this.Application.CreateDetailView(nestedObjectSpace, stokHaraket, false);
+                StokHareket stokHareket = nestedObjectSpace.CreateObject<StokHareket>();
+                stokHareket.SthEvrIdent = nestedObjectSpace.GetObject<Evrak>(evrak);
+                DetailView detailView = this.Application.CreateDetailView(nestedObjectSpace, stokHareket, false);
                 if (this.Frame.SetView(null, true, null, false)) {
                     this.Frame.SetView(detailView);
                 }

@@ -380,7 +380,7 @@ namespace FENVOTRO.Module.BusinessObjects
 
             if (!string.IsNullOrEmpty(barkod))
             {
-                int barLength = Helper.GetBarLenght(Session, null);
+                int barLength = Helper.GetBarLength(Session, null);
                 if (barLength != 0 && barkod.Length >= barLength)
                 {
                     barkod = barkod.Substring(0, barLength);
