@@ -77,11 +77,9 @@ namespace FENVOTRO.Module.BusinessObjects
                     {
                         UpdateEvrDvzId();
                         GetCariIskonto();
-                        if (EvrCari != null && EvrCari.CariKdvIdn != 0
-                            && EvrCari.CariKdvIdn != 0)
+                        if (EvrCari != null && EvrCari.CariKdvIdn != 0)
                         {
-                            Kdvler KdvC = Session.GetObjectByKey<Kdvler>(EvrCari.CariKdvIdn);
-                            EvrKdvOrn = KdvC.KdvOrn;
+                            EvrKdvOrn = Session.GetObjectByKey<Kdvler>(EvrCari.CariKdvIdn).KdvOrn;
                         }
                         else EvrKdvOrn = 0;
                     }
@@ -383,7 +381,7 @@ namespace FENVOTRO.Module.BusinessObjects
         }
         private void UpdateEvrDvzKur()
         {
-            if (EvrDvzId != null && EvrDvzId.DvzYerel == true)
+            if (EvrDvzId != null && EvrDvzId.DvzYerel)
             {
                 EvrDvzKur = 1.0;
                 return;
@@ -421,10 +419,8 @@ namespace FENVOTRO.Module.BusinessObjects
         }
         public void UpdateTotal(bool forceChangeEvents)
         {
-            double? oldEvrMiktar = _EvrMiktar;
-            double? totalEvrMiktar = 0.0;
-            totalEvrMiktar = StokHareketler.Where(s => (s.SthStatu == 'A') && !s.IsDeleted).Select(s => s.SthMiktar).Sum();
-            _EvrMiktar = (double)totalEvrMiktar;
+            double oldEvrMiktar = _EvrMiktar;
+            _EvrMiktar = StokHareketler.Where(s => (s.SthStatu == 'A') && !s.IsDeleted).Select(s => s.SthMiktar).Sum();
             if (_EvrMiktar == 0)
             {
                 EvrYrlTutar = 0.0;
@@ -452,12 +448,11 @@ namespace FENVOTRO.Module.BusinessObjects
                 }
 
                 string KdvLocKod = string.Empty, KdvPriKod = string.Empty;
-                XPTypeInfo xi = ClassInfo;
-                EvrTipNameAttribute neA = (EvrTipNameAttribute)xi.GetAttributeInfo(typeof(EvrTipNameAttribute));
-                if (neA != null)
+                EvrTipNameAttribute evrTipName = (EvrTipNameAttribute)ClassInfo.GetAttributeInfo(typeof(EvrTipNameAttribute));
+                if (evrTipName != null)
                 {
-                    KdvPriKod = neA.EvrTipName;
-                    if ((byte)EvrTip > 0 && (byte)EvrTip < 6)
+                    KdvPriKod = evrTipName.EvrTipName;
+                    if (EvrTip >= E_EvrTip.SatOnSip && EvrTip <= E_EvrTip.SatFat)
                     {
                         KdvLocKod = "Satış Genel";
                     }
@@ -492,14 +487,11 @@ namespace FENVOTRO.Module.BusinessObjects
 
                 var StokListGroup = from l in StokHareketler
                                     group l by l.SthStok into g
-                                    select new { StokID = g.Key, Count = (from l in g select l.SthStok).Count() };
-                if (StokListGroup != null)
+                                    select new { StokID = g.Key, Count = g.Count() };
+                IsJoin = StokListGroup.Any(x => x.Count > 1);
+                if (IsJoin)
                 {
-                    IsJoin = StokListGroup.Any(x => x.Count > 1);
-                    if (IsJoin)
-                    {
-                        Session.ExecuteSproc("FENVOTRO_JoinEvrSatir", new OperandParameter("@EvrIdent", EvrIdent));
-                    }
+                    Session.ExecuteSproc("FENVOTRO_JoinEvrSatir", new OperandParameter("@EvrIdent", EvrIdent));
                 }
             }
         }
@@ -513,7 +505,7 @@ namespace FENVOTRO.Module.BusinessObjects
                 object so = Session.ExecuteScalar("SELECT Top 1 SbpKod FROM SebpKod WHERE SbpTip = 0 And SbpStatu = 'A'");
                 if (so != null)
                     sebp = so.ToString().Trim();
-                SelectedData sd = Session.ExecuteSproc("FENVOTRO_EvrDel", new OperandParameter("@EvrIdent", EvrIdent),
+                Session.ExecuteSproc("FENVOTRO_EvrDel", new OperandParameter("@EvrIdent", EvrIdent),
                        new OperandParameter("@Sebp", sebp),
                        new OperandParameter("@User", user),
                        new OperandParameter("@EvrOldCarId", EvrCari.CariIdent),

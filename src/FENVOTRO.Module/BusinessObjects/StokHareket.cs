@@ -138,8 +138,6 @@ namespace FENVOTRO.Module.BusinessObjects
                         }
 
                         Barkod = null;
-                        value = null;
-                        SetPropertyValue(nameof(Barkod), ref _Barkod, value);
                     }
                 }
             }
@@ -625,7 +623,7 @@ namespace FENVOTRO.Module.BusinessObjects
             {
                 if (SthCari != null)
                 {
-                    if ((SthCari.CariKdvIdn == 0) || (SthCari.CariKdvIdn == 0))
+                    if (SthCari.CariKdvIdn == 0)
                     {
                         return SthYrlKdvMatrah + SthYrlKdvTut;
                     }

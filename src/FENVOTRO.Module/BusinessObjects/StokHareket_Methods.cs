@@ -23,8 +23,7 @@ namespace FENVOTRO.Module.BusinessObjects
             if (this.SthEvrIdent != null)
             {
                 //sipariş stoklarına ters miktar decagaktır
-                List<StokHareket> shsHare = new List<StokHareket>();
-                shsHare = this.SthEvrIdent.StokHareketler.Where(x => x.SthStok == this.SthStok
+                List<StokHareket> shsHare = this.SthEvrIdent.StokHareketler.Where(x => x.SthStok == this.SthStok
                 && x.SthStatu == 'A' && x.SthIdent != this.SthIdent).ToList();
 
                 List<BedenHareket> shsBdnHare = new List<BedenHareket>();
@@ -98,10 +97,7 @@ namespace FENVOTRO.Module.BusinessObjects
                 if (BedenDetList.Count > 0)
                 {
                     double oldValue = _SthMiktar;
-                    double newValue = 0;
-
-                    newValue = BedenDetList.Where(s => s.BdnStatu == 'A').Select(s => s.BdnMiktar).Sum();
-                    _SthMiktar = newValue;
+                    _SthMiktar = BedenDetList.Where(s => s.BdnStatu == 'A').Select(s => s.BdnMiktar).Sum();
 
                     if (forceChangeEvents)
                     {
@@ -123,14 +119,7 @@ namespace FENVOTRO.Module.BusinessObjects
 
                 if (SthSatirNo == 0)
                 {
-                    if (sthEvrIdent.StokHareketler.Count(s => s.SthStatu == 'A') == 0)
-                    {
-                        SthSatirNo = 1;
-                    }
-                    else
-                    {
-                        SthSatirNo = sthEvrIdent.StokHareketler.Count(s => s.SthStatu == 'A') + 1;
-                    }
+                    SthSatirNo = sthEvrIdent.StokHareketler.Count(s => s.SthStatu == 'A') + 1;
                 }
             }
         }
@@ -168,14 +157,14 @@ namespace FENVOTRO.Module.BusinessObjects
                 if (sprocData != null && sprocData.ResultSet[0].Rows.Count() > 0)
                 {
                     bool result = false;
-                    int stkTip = System.Convert.ToInt16(sprocData.ResultSet[0].Rows[0].Values[1]);
-                    if (stkTip == 1)
+                    E_StokTip stkTip = (E_StokTip)Convert.ToByte(sprocData.ResultSet[0].Rows[0].Values[1]);
+                    if (stkTip == E_StokTip.Ticari)
                     {
                         AstBarVar = false;
                         SthStok = Session.GetObjectByKey<Stoklar>(sprocData.ResultSet[0].Rows[0].Values[0]);
                         result = true;
                     }
-                    else if (stkTip == 2)
+                    else if (stkTip == E_StokTip.Asorti)
                     {
                         AstBarVar = true;
                         AstIdent = Session.GetObjectByKey<Stoklar>(sprocData.ResultSet[0].Rows[0].Values[0]);
@@ -209,7 +198,6 @@ namespace FENVOTRO.Module.BusinessObjects
                     AstIdent = null;
                     AstMiktar = 0;
                     SatStkMiktar = 0;
-                    SthDvzFiyat = 0;
                     SthDvzFiyat = 0;
                     msg = Helper.GetLocalized("Bulunamadi", CaptionHelper.GetMemberCaption(this.GetType(), nameof(SthStok)));
                     return false;
@@ -297,8 +285,7 @@ namespace FENVOTRO.Module.BusinessObjects
 
                 foreach (SelectStatementResultRow item in sprocData.ResultSet[0].Rows)
                 {
-                    AsortiDet _AsortiDet = new AsortiDet() { BdnYat=item.Values[1].ToString().Trim(),BdnDik= item.Values[2].ToString().Trim(),Asorti= Convert.ToDouble(item.Values[3])};
-                    AsortiDetList.Add(_AsortiDet);
+                    AsortiDetList.Add(new AsortiDet() { BdnYat = item.Values[1].ToString().Trim(), BdnDik = item.Values[2].ToString().Trim(), Asorti = Convert.ToDouble(item.Values[3]) });
                 }
             }
         }
@@ -330,8 +317,7 @@ namespace FENVOTRO.Module.BusinessObjects
 
                 foreach (SelectStatementResultRow item in sprocData.ResultSet[0].Rows)
                 {
-                    BedenStok _BedenStok = new BedenStok() { BdnYat = item.Values[0].ToString().Trim(), BdnDik = item.Values[1].ToString().Trim(), StkMiktar = Convert.ToDouble(item.Values[2]) };
-                    BedenStokList.Add(_BedenStok);
+                    BedenStokList.Add(new BedenStok() { BdnYat = item.Values[0].ToString().Trim(), BdnDik = item.Values[1].ToString().Trim(), StkMiktar = Convert.ToDouble(item.Values[2]) });
                 }
             }
         }
@@ -388,7 +374,7 @@ namespace FENVOTRO.Module.BusinessObjects
 
                         if (AstMiktar != null)
                         {
-                            SatStkMiktar = SatStkMiktar + (((double)AstMiktar) * -1);
+                            SatStkMiktar -= (double)AstMiktar;
                         }
                     }
                 }
@@ -406,7 +392,7 @@ namespace FENVOTRO.Module.BusinessObjects
                         SatStkMiktar = BedenDetList.Where(x => x.BdnStatu == 'A').Select(x => x.StkMiktar).Sum();
                         if (AstMiktar != null)
                         {
-                            SatStkMiktar = SatStkMiktar + (((double)AstMiktar) * -1);
+                            SatStkMiktar -= (double)AstMiktar;
                         }
                     }
                 }
@@ -522,18 +508,16 @@ namespace FENVOTRO.Module.BusinessObjects
                 }
                 else if (SthStok != null)
                 {
+                    kdv = Session.GetObjectByKey<Kdvler>(SthStok.StokKdvIdn);
+                    if (kdv != null)
                     {
-                        kdv = Session.GetObjectByKey<Kdvler>(SthStok.StokKdvIdn);
-                        if (kdv != null)
+                        if (SthIslem == '-')
                         {
-                            if (SthIslem == '-')
-                            {
-                                kdvOran = kdv.KdvOrn;
-                            }
-                            else
-                            {
-                                kdvOran = kdv.KdvOrnAls;
-                            }
+                            kdvOran = kdv.KdvOrn;
+                        }
+                        else
+                        {
+                            kdvOran = kdv.KdvOrnAls;
                         }
                     }
                 }
