@@ -186,7 +186,7 @@ namespace FENVOTRO.Module.BusinessObjects
                     _SevkHazIdn = Session.GetObjectByKey<SevkEmri>(EvrIdent);
                 return _SevkHazIdn;
             }
-            set { SetPropertyValue<SevkEmri>(nameof(SevkHazIdn), ref _SevkHazIdn, value); ; }
+            set { SetPropertyValue<SevkEmri>(nameof(SevkHazIdn), ref _SevkHazIdn, value); }
         }
 
         public override void AfterConstruction()
@@ -333,7 +333,7 @@ namespace FENVOTRO.Module.BusinessObjects
         {
             if (SevkHazOzetler.Count > 0)
             {
-                SevkHazOzet? sevkHazOzet = SevkHazOzetler.FirstOrDefault(x => x.SvoKoliNo == SvoKoliNo);
+                SevkHazOzet sevkHazOzet = SevkHazOzetler.FirstOrDefault(x => x.SvoKoliNo == SvoKoliNo);
                 if (sevkHazOzet != null)
                 {
                     SvkKoliDara = sevkHazOzet.SvkKoliDara;
@@ -358,7 +358,7 @@ namespace FENVOTRO.Module.BusinessObjects
         }
         public void UpdateKoliData(SevkHaz sevkHaz)
         {
-            SevkHazOzet? sevkHazOzet = SevkHazOzetler.FirstOrDefault(x => x.SvoKoliNo == sevkHaz.SvoKoliNo);
+            SevkHazOzet sevkHazOzet = SevkHazOzetler.FirstOrDefault(x => x.SvoKoliNo == sevkHaz.SvoKoliNo);
             if (sevkHazOzet != null)
             {
                 sevkHazOzet.SvkKoliDara = sevkHaz.SvkKoliDara;

@@ -208,8 +208,6 @@ namespace FENVOTRO.Module.BusinessObjects
                         Helper.IsBarcodeOK = true;
 
                     Barkod = null;
-                    value = null;
-                    SetPropertyValue(nameof(Barkod), ref _Barkod, value);
                 }
             }
         }
@@ -396,7 +394,6 @@ namespace FENVOTRO.Module.BusinessObjects
                 else
                 {
                     List<SevkHazBdnStok> barList = new List<SevkHazBdnStok>();
-                    List<SevkHazBdnStok> stkList = new List<SevkHazBdnStok>();
                     foreach (SelectStatementResultRow row in sprocData.ResultSet[0].Rows)
                     {
                         SevkHazBdnStok data = new SevkHazBdnStok();
@@ -406,13 +403,6 @@ namespace FENVOTRO.Module.BusinessObjects
                         data.SipMiktar = Convert.ToDouble(row.Values[3]);
 
                         barList.Add(data);
-
-                        SevkHazBdnStok data2 = new SevkHazBdnStok();
-                        data2.StkIdent = data.StkIdent;
-                        data2.BdnYat = data.BdnYat.Trim();
-                        data2.BdnDik = data.BdnDik.Trim();
-                        data2.SipMiktar = data.SipMiktar;
-                        stkList.Add(data2);
                     }
 
                     foreach (SevkHazBdnStok item in barList)
@@ -428,11 +418,7 @@ namespace FENVOTRO.Module.BusinessObjects
 
                         if (barTaskTip == E_BarTaskTip.Ekle)
                         {
-                            if (find.SvhFark >= item.SipMiktar)
-                            {
-
-                            }
-                            else
+                            if (find.SvhFark < item.SipMiktar)
                             {
                                 msg = Helper.GetLocalized("SevkEmrindenFazla", barkod);
                                 return false;
@@ -444,11 +430,7 @@ namespace FENVOTRO.Module.BusinessObjects
 
                             if (findDetail != null)
                             {
-                                if (findDetail.SvhMiktar - item.SipMiktar >= 0)
-                                {
-
-                                }
-                                else
+                                if (findDetail.SvhMiktar - item.SipMiktar < 0)
                                 {
                                     msg = Helper.GetLocalized("SevkEmrindenFazla", barkod);
                                     return false;
@@ -509,7 +491,7 @@ namespace FENVOTRO.Module.BusinessObjects
                                     {
                                         findDetail.SvhMiktar -= item.SipMiktar;
                                     }
-                                    else if (findDetail.SvhMiktar - item.SipMiktar <= 0)
+                                    else
                                     {
                                         findDetail.Delete();
                                         SevkHazDetaylar.Remove(findDetail);
@@ -537,11 +519,8 @@ namespace FENVOTRO.Module.BusinessObjects
         public void UpdateTotal(bool forceChangeEvents)
         {
             double oldTotalMiktar = _SvoMiktar;
-            double totalTotalMiktar = 0;
-
-            totalTotalMiktar = SevkHazDetaylar.Select(s => s.SvhMiktar).Sum();
-            _SvoMiktar = totalTotalMiktar;
-            _SvoParca = Convert.ToInt32(totalTotalMiktar);
+            _SvoMiktar = SevkHazDetaylar.Select(s => s.SvhMiktar).Sum();
+            _SvoParca = Convert.ToInt32(_SvoMiktar);
 
             if (forceChangeEvents)
             {
@@ -553,16 +532,16 @@ namespace FENVOTRO.Module.BusinessObjects
         {
             if (!Session.IsNewObject(this))
             {
-                SvkKoliDara = (SvkKoliDara ?? 0) == Convert.ToDouble(0) ? Helper.SvkKoliDara : SvkKoliDara;
-                SvkKoliBrut = (SvkKoliBrut ?? 0) == Convert.ToDouble(0) ? Helper.SvkKoliBrut : SvkKoliBrut;
-                SvkKoliNet = (SvkKoliNet ?? 0) == Convert.ToDouble(0) ? Helper.SvkKoliNet : SvkKoliNet;
-                SvoKoliEn = (SvoKoliEn ?? 0) == Convert.ToInt32(0) ? Helper.SvoKoliEn : SvoKoliEn;
-                SvkKoliBoy = (SvkKoliBoy ?? 0) == Convert.ToInt32(0) ? Helper.SvkKoliBoy : SvkKoliBoy;
-                SvkKoliDik = (SvkKoliDik ?? 0) == Convert.ToInt32(0) ? Helper.SvkKoliDik : SvkKoliDik;
+                SvkKoliDara = (SvkKoliDara ?? 0) == 0 ? Helper.SvkKoliDara : SvkKoliDara;
+                SvkKoliBrut = (SvkKoliBrut ?? 0) == 0 ? Helper.SvkKoliBrut : SvkKoliBrut;
+                SvkKoliNet = (SvkKoliNet ?? 0) == 0 ? Helper.SvkKoliNet : SvkKoliNet;
+                SvoKoliEn = (SvoKoliEn ?? 0) == 0 ? Helper.SvoKoliEn : SvoKoliEn;
+                SvkKoliBoy = (SvkKoliBoy ?? 0) == 0 ? Helper.SvkKoliBoy : SvkKoliBoy;
+                SvkKoliDik = (SvkKoliDik ?? 0) == 0 ? Helper.SvkKoliDik : SvkKoliDik;
             }
             else if (SvoKoliNo == 0)
             {
-                SvoKoliNo = svoEvrIdent.SevkHazOzetler.Count == 0 ? 1 : svoEvrIdent.SevkHazOzetler.Count + 1;
+                SvoKoliNo = svoEvrIdent.SevkHazOzetler.Count + 1;
 
                 svoEvrIdent.EvrKoli = SvoKoliNo;
             }
