@@ -61,9 +61,7 @@ namespace FENVOTRO.Module.BusinessObjects
         }
         public static int GetNewIdent()
         {
-            Random r = new Random();
-            int rInt = r.Next(100000000, Int32.MaxValue); 
-            return rInt;
+            return new Random().Next(100000000, Int32.MaxValue);
         }
         public static String GetEnumString(object enumValue)
         {

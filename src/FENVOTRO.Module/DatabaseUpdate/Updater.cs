@@ -23,15 +23,6 @@ using DevExpress.ExpressApp.Updating;
 using FENVOTRO.Module.DatabaseUpdate;
 using FENVOTRO.Module.BusinessObjects;
 using FENVOTRO.Module.Controllers;
-using System.Net.Http;
-using System.Net.Cache;
-using System.Web;
-using System.Net.NetworkInformation;
-using System.Net.Http.Headers;
-using System.Net.WebSockets;
-using System.Net.Http.Json;
-using System.Net.Security;
-using System.IO.Compression;
 
 namespace FENVOTRO.Module.DatabaseUpdate {
     public class Updater : ModuleUpdater {
@@ -61,7 +52,7 @@ namespace FENVOTRO.Module.DatabaseUpdate {
                     ObjectSpace.GetKeyValueAsString(user)); // If a user named 'User' doesn't exist in the database, create this user
             }
 
-            DevExpress.Persistent.BaseImpl.PermissionPolicy.PermissionPolicyRole defaultRole = CreateDefaultRole();
+            PermissionPolicyRole defaultRole = CreateDefaultRole();
             user.Roles.Add(defaultRole);
             ApplicationUser userAdmin = 
                 ObjectSpace.FirstOrDefault<ApplicationUser>(u => u.UserName == "Admin");
@@ -117,9 +108,8 @@ namespace FENVOTRO.Module.DatabaseUpdate {
                 foreach (KeyValuePair<string, string> keyValue in GetStoredProcedures())
                 {
                     CheckInDataBase(session, keyValue.Key, En_SqlObjectProperty.IsProcedure);
-                    unit.ExecuteNonQuery(keyValue.Value.ToString());
+                    unit.ExecuteNonQuery(keyValue.Value);
                 }
-                return;
             }
        
         }
@@ -133,9 +123,8 @@ namespace FENVOTRO.Module.DatabaseUpdate {
                 foreach (KeyValuePair<string, string> keyValue in GetTriggers())
                 {
                     CheckInDataBase(session, keyValue.Key, En_SqlObjectProperty.IsTrigger);
-                    unit.ExecuteNonQuery(keyValue.Value.ToString());
+                    unit.ExecuteNonQuery(keyValue.Value);
                 }
-                return;
             }
         }
 
