@@ -17,13 +17,13 @@ namespace FENVOTRO.Module.Controllers {
             if (View.ObjectTypeInfo.Type.IsSubclassOf(typeof(Evrak))) {
                 CriteriaOperator criteria =  new BinaryOperator("EvrStatu", 'A', BinaryOperatorType.Equal);
                 if (View.ObjectTypeInfo.Type == typeof(OnSiparis)) {
-                    criteria = CriteriaOperator.And(criteria, new BinaryOperator("EvrTip", 1, BinaryOperatorType.Equal));
+                    criteria = CriteriaOperator.And(criteria, new BinaryOperator("EvrTip", E_EvrTip.SatOnSip, BinaryOperatorType.Equal));
                 }
                 else if (View.ObjectTypeInfo.Type == typeof(SatisSiparis)) {
-                    criteria = CriteriaOperator.And(criteria, new BinaryOperator("EvrTip", 2, BinaryOperatorType.Equal));
+                    criteria = CriteriaOperator.And(criteria, new BinaryOperator("EvrTip", E_EvrTip.SatSip, BinaryOperatorType.Equal));
                 }
                 else if (View.ObjectTypeInfo.Type == typeof(SevkEmri)) {
-                    criteria = CriteriaOperator.And(criteria, new BinaryOperator("EvrTip", 3, BinaryOperatorType.Equal));
+                    criteria = CriteriaOperator.And(criteria, new BinaryOperator("EvrTip", E_EvrTip.SevkEmri, BinaryOperatorType.Equal));
                 }
                 View.CollectionSource.Criteria.Add("ListFilter", criteria);
             }else if (View.ObjectTypeInfo.Type == typeof(StokHareket)) {
