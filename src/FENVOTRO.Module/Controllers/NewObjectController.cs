@@ -133,7 +133,7 @@ namespace FENVOTRO.Module.Controllers {
         }
         void PropertyEditor_ControlValueChanged(object sender, EventArgs e) {
             var propertyEditor = sender as PropertyEditor;
-            TaskValueChanged(propertyEditor, (StokHareket)View.CurrentObject);
+            UpdateFiyatTipi(propertyEditor, (StokHareket)View.CurrentObject);
         }
         private void SubscribeEvents() {
             foreach (PropertyEditor editor in View.GetItems<PropertyEditor>()) {
@@ -158,7 +158,7 @@ namespace FENVOTRO.Module.Controllers {
                 }
             }
         }
-        private void TaskValueChanged(PropertyEditor propertyEditor, StokHareket stokHareket) {
+        private void UpdateFiyatTipi(PropertyEditor propertyEditor, StokHareket stokHareket) {
             switch (propertyEditor.PropertyName) {
                 case "SthDvzFiyat":
                     stokHareket.SthFytTip = 0;
