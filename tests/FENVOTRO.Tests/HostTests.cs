@@ -78,8 +78,12 @@ namespace FENVOTRO.Tests
             application = Start();
             listView = Open(application);
 
-            Assert.False(application.MainWindow.GetController<ListViewProcessCurrentObjectController>().ProcessCurrentObjectAction.DoExecute());
+            process = application.MainWindow.GetController<ListViewProcessCurrentObjectController>().ProcessCurrentObjectAction;
+            Assert.False(process.DoExecute());
             Assert.Same(listView, application.MainWindow.View);
+
+            application.MainWindow.SetView(application.CreateDetailView(listView.ObjectSpace, listView.CurrentObject));
+            Assert.True(process.Enabled);
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace FENVOTRO.Module.Controllers {
         protected override void OnDeactivated() {
             var controller = Frame.GetController<ListViewProcessCurrentObjectController>();
             if (controller != null) {
-                controller.ProcessCurrentObjectAction.Active.RemoveItem(EnabledKeyShowDetailView);
+                controller.ProcessCurrentObjectAction.Enabled.RemoveItem(EnabledKeyShowDetailView);
             }
             base.OnDeactivated();
         }
