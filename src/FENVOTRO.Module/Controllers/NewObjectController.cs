@@ -109,15 +109,13 @@ namespace FENVOTRO.Module.Controllers {
             if (View.ObjectTypeInfo.Type == typeof(SevkHazOzet)) {
                 if (((SevkHazOzet)View.CurrentObject).SvoMiktar == 0) {
                     View.ObjectSpace.RemoveFromModifiedObjects(View.CurrentObject);
-                    try {
-                        var sevkHaz = (SevkHaz)((DetailView)((BlazorApplication)Frame.Application).MainWindow.View).SelectedObjects[0];
-                        if (sevkHaz != null) {
-                            var sevkHazOzet = sevkHaz.SevkHazOzetler.FirstOrDefault(x => x.SvoIdent == ((SevkHazOzet)View.CurrentObject).SvoIdent);
+                    var sevkHaz = (((BlazorApplication)Frame.Application).MainWindow.View as DetailView)?.SelectedObjects.OfType<SevkHaz>().FirstOrDefault();
+                    if (sevkHaz != null) {
+                        var sevkHazOzet = sevkHaz.SevkHazOzetler.FirstOrDefault(x => x.SvoIdent == ((SevkHazOzet)View.CurrentObject).SvoIdent);
+                        if (sevkHazOzet != null) {
                             sevkHazOzet.SvoMiktar = 0;
                             sevkHazOzet.SvoParca = 0;
                         }
-                    } catch {
-
                     }
                 } else if (Validator.RuleSet.ValidateTarget(View.ObjectSpace, View.CurrentObject, DefaultContexts.Save).State != DevExpress.Persistent.Validation.ValidationState.Invalid) {
                     View.ObjectSpace.CommitChanges();
