@@ -158,7 +158,7 @@ namespace FENVOTRO.Module.BusinessObjects
         private static System.Xml.XmlDocument GetXmlDocument(Uri uri)
         {
             
-            WebClient client = new WebClient();           
+            using WebClient client = new WebClient();           
             System.IO.MemoryStream ms = new System.IO.MemoryStream(client.DownloadData(uri));
             System.IO.StreamReader sr = new System.IO.StreamReader(ms);           
             System.Xml.XmlDocument xmldoc = new System.Xml.XmlDocument();
