@@ -512,15 +512,9 @@ with encryption
 after update,insert
 as
 
-declare @Idn int
-
-set @Idn=(select a.EvrIdent from inserted a join Evrak b On a.EvrIdent=b.EvrIdent where b.EvrTip = 3)
-
-if @Idn <> 0
-begin
-	update EvrakEk set SevkHazIdn=@Idn
-	where EvrIdent=@Idn 
-end
+update EvrakEk set SevkHazIdn=EvrIdent
+where EvrIdent in (select a.EvrIdent from inserted a join Evrak b On a.EvrIdent=b.EvrIdent where b.EvrTip = 3)
+and EvrIdent <> 0
 ";
     }
 }
