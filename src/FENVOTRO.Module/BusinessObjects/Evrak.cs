@@ -557,6 +557,7 @@ namespace FENVOTRO.Module.BusinessObjects
         protected override void OnLoaded()
         {
             base.OnLoaded();
+            StokHareketler.ListChanged -= StokHareketler_ListChanged;
             StokHareketler.ListChanged += StokHareketler_ListChanged;
         }
         private void StokHareketler_ListChanged(object sender, ListChangedEventArgs e)

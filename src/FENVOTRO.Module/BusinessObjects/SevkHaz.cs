@@ -202,6 +202,7 @@ namespace FENVOTRO.Module.BusinessObjects
         protected override void OnLoaded()
         {
             base.OnLoaded();
+            SevkHazOzetler.ListChanged -= SevkHazOzetler_ListChanged;
             SevkHazOzetler.ListChanged += SevkHazOzetler_ListChanged;
             if (SvoKoliNo == 0) SvoKoliNo = 1;
         }
