@@ -23,8 +23,7 @@ namespace FENVOTRO.Tests
             Assert.Equal("M001", first.EvrCari.CariKod);
             Assert.Equal("D01", first.EvrDepo.CariKod);
             Assert.Equal("P01", first.EvrPersId.PerKod);
-            Assert.Equal("TL", first.EvrDvzId.DvzKod);
-            Assert.Equal(1, first.EvrDvzKur);
+            Assert.Equal("USD", first.EvrDvzId.DvzKod);
             Assert.Equal(5, first.EvrIskOrn1);
             os.CommitChanges();
 
@@ -92,6 +91,7 @@ namespace FENVOTRO.Tests
             Assert.NotSame(evrak, okunan);
             Assert.Equal(new[] { ("T-1001", 12d), ("P-2001", 4d) }, okunan.StokHareketler.OrderBy(s => s.SthSatirNo).Select(s => (s.SthStok.StokKod, s.SthMiktar)));
             Assert.Equal(new[] { 2d, 4, 4, 2 }, okunan.StokHareketler.First(s => s.SthStok.StokIdent == 1001).BedenDetList.OrderBy(b => Helper.GetBdnSno(b.BdnYat)).Select(b => b.BdnMiktar));
+
         }
 
         [Fact]

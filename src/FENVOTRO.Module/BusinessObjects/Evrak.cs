@@ -549,7 +549,7 @@ namespace FENVOTRO.Module.BusinessObjects
             EvrDepo = UserPar?.CariIdent;
             EvrCari = UserPar?.EvrCari;
             EvrPersId = UserPar?.PerIdent;
-            EvrDvzId = UserPar?.DvzIdent;
+            if (EvrCari == null) EvrDvzId = UserPar?.DvzIdent;
             EvrStatu = 'A';
             EvrIskTip1 = E_IskTip.Oran;
             EvrIskTip2 = E_IskTip.Oran;
