@@ -92,6 +92,12 @@ namespace FENVOTRO.Tests
             Assert.Equal(new[] { ("T-1001", 12d), ("P-2001", 4d) }, okunan.StokHareketler.OrderBy(s => s.SthSatirNo).Select(s => (s.SthStok.StokKod, s.SthMiktar)));
             Assert.Equal(new[] { 2d, 4, 4, 2 }, okunan.StokHareketler.First(s => s.SthStok.StokIdent == 1001).BedenDetList.OrderBy(b => Helper.GetBdnSno(b.BdnYat)).Select(b => b.BdnMiktar));
 
+            IObjectSpace os = application.CreateObjectSpace();
+            OnSiparis onSiparis = os.CreateObject<OnSiparis>();
+            Satir(os, onSiparis, "869000100102");
+            application.MainWindow.SetView(application.CreateDetailView(os, onSiparis));
+            application.MainWindow.GetController<ModificationsController>().SaveAction.DoExecute();
+            Assert.Equal("Satış Ön Sipariş", db.Scalar("SELECT TheKod FROM StokNameDet WHERE TheIdent = @e AND TheGenel = 0", ("@e", onSiparis.EvrIdent)));
         }
 
         [Fact]

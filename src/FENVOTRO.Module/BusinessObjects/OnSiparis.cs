@@ -10,7 +10,7 @@ namespace FENVOTRO.Module.BusinessObjects
     [XafDisplayName("Ön Siparişler")]
     [DefaultListViewOptions(MasterDetailMode.ListViewOnly, false)]
     [MapInheritance(MapInheritanceType.OwnTable)]
-    [EvrTipName("Satış Siparişi")]
+    [EvrTipName("Satış Ön Sipariş")]
 
     public class OnSiparis : Evrak
     {   
