@@ -67,7 +67,7 @@ namespace FENVOTRO.Tests
             foreach (string barkod in new[] { "869000100101", "869000100102" })
             {
                 SevkHazOzet koli = os.CreateObject<SevkHazOzet>();
-                koli.SvoIdent = sevkHaz.SevkHazOzetler.Count + 1;
+                koli.SvoIdent = 2 - sevkHaz.SevkHazOzetler.Count;
                 koli.SvoEvrIdent = sevkHaz;
                 koli.Barkod = barkod;
             }

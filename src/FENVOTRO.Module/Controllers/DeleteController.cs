@@ -32,7 +32,7 @@ namespace FENVOTRO.Module.Controllers {
                 }
 
                 var kalanlar = new List<SevkHazOzet>();
-                kalanlar.AddRange(sevkHazOzet.SvoEvrIdent.SevkHazOzetler);
+                kalanlar.AddRange(sevkHazOzet.SvoEvrIdent.SevkHazOzetler.OrderBy(x => x.SvoKoliNo));
                 foreach (var item in silinecekler.OrderByDescending(x=>x.SvoKoliNo)) {
                     if(kalanlar.Last().SvoKoliNo == item.SvoKoliNo) {
                         kalanlar.Remove(item);
